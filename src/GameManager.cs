@@ -633,7 +633,7 @@ public class GameManager : MonoBehaviour
                         player.Value.incomingKey.transform.GetChild(0).GetComponent<Image>().color = Color.white;
 
                         player.Value.targetKey.transform.GetChild(0).GetComponent<Image>().sprite = _players[Players.Player2].moves[player.Value.TargetMove].sprite;
-                        player.Value.incomingKey.transform.GetChild(0).GetComponent<Image>().color = Color.white;
+                        player.Value.targetKey.transform.GetChild(0).GetComponent<Image>().color = Color.white;
                     }
                     else
                     {
