@@ -448,11 +448,9 @@ public class GameManager : MonoBehaviour
 
         if(_currentState == GameState.Playing || _currentState == GameState.ItsOn)
         {
-            // The bar and incoming key are driven by elapsed time divided by the remaining time,
-            // not by the full beat. The ratio is 0 at the start of a beat, 1 at its midpoint and
-            // grows without limit as the beat ends. For a 120 bpm beat of 0.5 s, it is 1 at 0.25 s
-            // and 3 at 0.375 s.
-            float duration = _nextTempoTime - Time.realtimeSinceStartup;
+            // The bar and incoming key are driven by elapsed time divided by the full beat: 0 at
+            // the start of a beat and 1 at its end.
+            float duration = _nextTempoTime - _lastTempoTime;
             float diff = Time.realtimeSinceStartup - _lastTempoTime;
             float normalizedTime = diff / duration;
             for (int i = 0; i < dividers.Length; i++)
@@ -460,8 +458,8 @@ public class GameManager : MonoBehaviour
                 switch(_currentPlayerAction)
                 {
                     case PlayerAction.Move:
-                        // Lerp clamps its factor, so the *2 makes the bar reach full colour a
-                        // quarter of the way into the beat.
+                        // Lerp clamps its factor, so the *2 makes the bar reach full colour
+                        // halfway through the beat.
                         dividers[i].color = Color.Lerp(barDefaultColor, barMoveColor, normalizedTime*2f);
                     break;
                     case PlayerAction.Send:
@@ -474,9 +472,7 @@ public class GameManager : MonoBehaviour
 
             foreach(Player player in _players.Values)
             {
-                // The incoming key slides from its start height towards the mirrored height.
-                // Because normalizedTime passes 1, the unclamped y keeps moving past that mirror
-                // point late in the beat.
+                // The incoming key slides from its start height to the mirrored height.
                 player.incomingKey.anchoredPosition = new Vector3(player.IncomingKeyInitPos.x, Mathf.Lerp(player.IncomingKeyInitPos.y,-player.IncomingKeyInitPos.y, normalizedTime), player.IncomingKeyInitPos.z);
                 switch(_currentPlayerAction)
                 {

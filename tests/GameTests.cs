@@ -9,7 +9,8 @@ using State = GameManager.GameState;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test builds the scene with the start's builder and runs frames at times of its own. At 60 bpm a beat lasts
-// 1 s; pressed 0.44 of a beat after it starts, the incoming key is about 43 above the target key (Perfect).
+// 1 s; the incoming key falls from 450 to -450 over a beat, so pressed 0.8 of a beat after it starts, it is 30 above
+// the target key at -300 (Perfect).
 public class GameTests
 {
     float _time, _beat;
@@ -124,7 +125,9 @@ public class GameTests
         Assert.Equal(75f, Manager.minPerfectDistance);
         Assert.Equal(300f, Manager.minGoodDistance);
         Assert.Equal(450f, Player1.IncomingKeyInitPos.y);
-        Press(KeyCode.W, 0.44f);
+        At(_beat + 0.5f);
+        Assert.InRange(Player1.incomingKey.anchoredPosition.y, -1f, 1f);
+        Press(KeyCode.W, 0.8f);
         Assert.Equal(1, Player2.TargetMove);
         Assert.Same(Player2.moves[1].character, Player2.ghost.sprite);
         Assert.Equal(100f, Player1.Score);
@@ -147,11 +150,11 @@ public class GameTests
         Assert.Same(Player2.moves[2].sprite, Player1.targetKey.GetChild(0).GetComponent<Image>().sprite);
         Assert.Equal(Color.white, Player1.targetKey.GetChild(0).GetComponent<Image>().color);
         float score = Player1.Score;
-        Press(KeyCode.E, 0.44f);
+        Press(KeyCode.E, 0.8f);
         Assert.Equal(score + 100f, Player1.Score);
         Assert.Same(Player1.moves[2].character, Player1.character.sprite);
         score = Player2.Score;
-        Press(KeyCode.Alpha8, 0.44f);
+        Press(KeyCode.Alpha8, 0.8f);
         Assert.Equal(score + 100f, Player2.Score);
     }
 
@@ -184,7 +187,7 @@ public class GameTests
         {
             Assert.InRange(Player1.TargetMove, 0, 8);
             float score = Player1.Score;
-            Press(Player1.moves[Player1.TargetMove].hotKey, 0.44f, 60f / 90f);
+            Press(Player1.moves[Player1.TargetMove].hotKey, 0.8f, 60f / 90f);
             Assert.Equal(score + 100f, Player1.Score);
             Assert.Same(Player1.moves[Player1.TargetMove].itsOn, Player1.character.sprite);
             NextBeat(60f / 90f);
@@ -196,7 +199,7 @@ public class GameTests
     public void GameOverNamesTheWinnerAndTheLoserFalls()
     {
         StartMatch();
-        Press(KeyCode.Q, 0.44f);
+        Press(KeyCode.Q, 0.8f);
         ToGameOver();
         // The panel is filled before the last beat's -25 for doing nothing: Player1 had +100 then 12 misses, Player2 13.
         Assert.Equal(State.Over, Manager.CurrentState);
@@ -239,15 +242,15 @@ public class GameTests
     public void ASendIsGoodWithin300OrWhenCloseButPastTheTargetElseTooLate()
     {
         StartMatch();
-        Press(KeyCode.W, 0.35f);
+        Press(KeyCode.W, 0.6f);
         Assert.Equal(50f, Player1.Score);
         Assert.Equal("good", Player1.feedbackText2.text);
-        Press(KeyCode.Alpha8, 0.47f);
+        Press(KeyCode.Alpha8, 0.9f);
         Assert.Equal(50f, Player2.Score);
         NextBeat();
         NextBeat();
         float score = Player1.Score;
-        Press(KeyCode.W, 0.6f);
+        Press(KeyCode.W, 0.3f);
         Assert.Equal(score - 25f, Player1.Score);
         Assert.Equal("too late", Player1.feedbackText2.text);
     }
@@ -256,10 +259,10 @@ public class GameTests
     public void AWrongMoveCostsAtOnceAndAMissedBeatAtItsEnd()
     {
         StartMatch();
-        Press(KeyCode.W, 0.44f);
-        Press(KeyCode.Alpha7, 0.44f);
+        Press(KeyCode.W, 0.8f);
+        Press(KeyCode.Alpha7, 0.8f);
         NextBeat();
-        Press(KeyCode.W, 0.44f);
+        Press(KeyCode.W, 0.8f);
         Assert.Equal(75f, Player1.Score);
         Assert.Equal("lame", Player1.feedbackText.text);
         Assert.Equal(100f, Player2.Score);
@@ -277,8 +280,8 @@ public class GameTests
         Click("Player1 - Key Pad/3");
         Assert.Equal(-1, Player2.TargetMove);
         Assert.Equal(0f, Player1.Score);
-        Press(KeyCode.Q, 0.44f);
-        Press(KeyCode.W, 0.45f);
+        Press(KeyCode.Q, 0.8f);
+        Press(KeyCode.W, 0.81f);
         Click("Player1 - Key Pad/2");
         Assert.Equal(0, Player2.TargetMove);
         Assert.Equal(100f, Player1.Score);

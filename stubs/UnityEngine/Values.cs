@@ -21,17 +21,16 @@ namespace UnityEngine
         // The factor is clamped to 0..1.
         public static Color Lerp(Color from, Color to, float t)
         {
-            t = Math.Clamp(t, 0f, 1f);
             return new Color(Mathf.Lerp(from.r, to.r, t), Mathf.Lerp(from.g, to.g, t), Mathf.Lerp(from.b, to.b, t), Mathf.Lerp(from.a, to.a, t));
         }
     }
 
     public static class Mathf
     {
-        // The factor is not clamped.
+        // The factor is clamped to 0..1, as in Unity.
         public static float Lerp(float from, float to, float t)
         {
-            return from + (to - from) * t;
+            return from + (to - from) * Math.Clamp(t, 0f, 1f);
         }
     }
 
