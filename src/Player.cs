@@ -135,7 +135,7 @@ public class Player : MonoBehaviour {
 	void Update () {
 		if (!_isActionTaken)
 			for (int i = 0; i < moves.Length; i++)
-				if (Input.GetKeyDown(moves[i].hotKey) && i < _activeKeyCount)
+				if (Input.GetKeyDown(moves[i].hotKey) && i < _activeKeyCount && !_isActionTaken)
 					MakeMove(i);
 	}
 

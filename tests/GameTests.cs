@@ -280,6 +280,7 @@ public class GameTests
         Click("Player1 - Key Pad/3");
         Assert.Equal(-1, Player2.TargetMove);
         Assert.Equal(0f, Player1.Score);
+        Input.Press(KeyCode.E);
         Press(KeyCode.Q, 0.8f);
         Press(KeyCode.W, 0.81f);
         Click("Player1 - Key Pad/2");
