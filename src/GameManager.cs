@@ -370,31 +370,31 @@ public class GameManager : MonoBehaviour
         " : " + _players[player].TargetKeyPos.y);
 
         string score = string.Empty;
-        string pica = string.Empty;
+        string feedback = string.Empty;
         // Perfect needs the key to be both close and still above the target. A close key that has
         // already passed the target only earns Good.
         if(diff < minPerfectDistance && _players[player].incomingKey.anchoredPosition.y > _players[player].TargetKeyPos.y)
         {
             print("Perfect " + _currentPlayerAction);
             _players[player].Score += perfectScore;
-            pica = "perfect";
+            feedback = "perfect";
             score = "Perfect";
         }
         else if(diff < minGoodDistance)
         {
             print("Good " + _currentPlayerAction);
             _players[player].Score += goodScore;   
-            pica = "good";
+            feedback = "good";
             score = "Good";
         }
         else
         {
             print("Fail " + _currentPlayerAction);
             _players[player].Score += failScore;  
-            pica = "too late";  
+            feedback = "too late";  
             score = "Lame";
         }
-        _players[player].TriggerFeedback(score,pica);
+        _players[player].TriggerFeedback(score,feedback);
     }
 
     private void OnPlayer1Send(int move)
