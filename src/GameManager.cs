@@ -363,8 +363,8 @@ public class GameManager : MonoBehaviour
 
     private void MeasureSuccess(Players player, Players otherPlayer)
     {
-        float diff = Vector3.Distance(_players[player].targetKey.GetComponent<RectTransform>().anchoredPosition, 
-        _players[player].incomingKey.GetComponent<RectTransform>().anchoredPosition);
+        float diff = Vector3.Distance(_players[player].targetKey.anchoredPosition, 
+        _players[player].incomingKey.anchoredPosition);
 
         print (player + " : " + diff+ " : " + _players[player].incomingKey.anchoredPosition.y +
         " : " + _players[player].TargetKeyPos.y);
